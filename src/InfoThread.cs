@@ -1,0 +1,55 @@
+using System;
+using System.Text;
+using System.Net.Sockets;
+using UnityEngine;
+
+public class InfoThread
+{
+	public GameData gameData;
+	public ClientRender clientRender;
+	private bool shouldStop;
+	private string tWinner=string.Empty;
+	
+	public void processInfoMessage()
+	{
+		// A single Receive of up to 10025 bytes is treated as one whole message.
+		Byte[] bytes = new Byte[10025];
+		StringBuilder convert = new StringBuilder();
+		int aux = 0;
+		
+		aux = clientRender.ClientSocket.Receive(bytes);
+		convert.AppendFormat("{0}",Encoding.ASCII.GetString(bytes,0,aux));
+
+		string[] fields = convert.ToString().Split(' ');
+		// A FINISH message takes the winner from field 7 when present, closes the connection, and
+		// is still passed to updateInfo.
+		if (fields.Length > 1 && fields[1]=="FINISH") {
+			if (fields.Length > 7) {
+				tWinner = fields [7];
+			}
+			Debug.Log("FROM THREAD: going to close de connection.");
+			clientRender.TeamWinner = tWinner;
+			clientRender.closeConnection();
+		}
+
+		// Parentheses and commas are separators too, so vectors like "(x, y, z)" split into three
+		// separate numbers.
+		gameData.updateInfo (convert.ToString ().Split (new char[]{ ' ', '(', ')', ',' }, StringSplitOptions.RemoveEmptyEntries));
+	}
+	
+	public void run()
+	{
+		// Each loop iteration blocks in Receive, so RequestStop takes effect only after the next
+		// message arrives.
+		while(!shouldStop)
+		{
+			processInfoMessage();
+		}
+		Debug.Log("Fin Hilo");
+	}
+	
+	public void RequestStop()
+	{
+		shouldStop=true;
+	}
+}
