@@ -153,7 +153,7 @@ public class CControl : MonoBehaviour {
 
         HTTPMessage=HTTPMessage + "Content-Length: ";
 
-        int totalLength=800;// Remember that the envelope is different in length with each message
+        int totalLength=Encoding.ASCII.GetByteCount(Generate_Content());// The envelope is different in length with each message
 
         HTTPMessage=HTTPMessage + totalLength + "\r\n";
 

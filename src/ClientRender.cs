@@ -292,7 +292,10 @@ public class ClientRender: MonoBehaviour {
 	public void closeConnection() {
         // When the client ends the match, it stops the thread and data, sends QUIT and reads the
         // reply. When the server has already finished, endOfGame is set and only the socket is
-        // closed.
+        // closed. With no connection made there is nothing to close.
+        if (infoThread == null) {
+            return;
+        }
         if (!endOfGame) {	// Por el cliente
 		    infoThread.RequestStop();
             gameData.stop();
@@ -386,6 +389,10 @@ public class ClientRender: MonoBehaviour {
         if (Input.GetKeyDown(KeyCode.O)) {
             showclock = !showclock;
         }
+
+		if (Input.GetKeyDown(KeyCode.F)) {
+			Screen.fullScreen = !Screen.fullScreen;
+		}
 
 		//Cambio de visión a Princpal/Cenital
 		if (Input.GetKeyDown(KeyCode.N)) {
@@ -487,16 +494,16 @@ public class ClientRender: MonoBehaviour {
 			Agent a = gameData.Agents[nameAgentInfo];
             string team = null;
             string type = string.Empty;
-            if (a.Team == GameData.ALLIED_TEAM) {
+            if (a.Team == Agent.ALLIED) {
                 team =  "ALLIED";
             } else {
                 team = "AXIS";
             }
-	        if (a.Type == GameData.MEDIC_TYPE) {
+	        if (a.Type == Agent.MEDIC) {
                 type = "MEDIC";
-            } else if (a.Type == GameData.SOLDIER_TYPE) {
+            } else if (a.Type == Agent.SOLDIER) {
                 type =  "SOLDIER";
-			} else if (a.Type == GameData.FIELDOPS_TYPE) {
+			} else if (a.Type == Agent.FIELDOPS) {
                 type =  "FIELDOPS";
 			}
 			GUI.Label(new Rect(10, 10, 100, 20), "AGENT:" + a.Name + " " + type + " " + team, this.gStyle);
@@ -577,7 +584,9 @@ public class ClientRender: MonoBehaviour {
 		// Stops the reader thread so it does not outlive the scene; infoThread is null when no
 		// connection was made.
 		Debug.Log("Estoy en OnDestroy");
-        this.infoThread.RequestStop();
+		if (this.infoThread != null) {
+			this.infoThread.RequestStop();
+		}
 	}
     #endregion
 	
@@ -675,8 +684,8 @@ public class ClientRender: MonoBehaviour {
 
         foreach(KeyValuePair<string, Agent> entry in gameData.Agents) {
 			switch(entry.Value.Type) {		
-				case(GameData.MEDIC_TYPE):
-					if (entry.Value.Team == GameData.ALLIED_TEAM) {
+				case(Agent.MEDIC):
+					if (entry.Value.Team == Agent.ALLIED) {
 						model = (GameObject) Instantiate(this.medicModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.MedicAgents.Add(entry.Key, model);
 					} else {
@@ -684,8 +693,8 @@ public class ClientRender: MonoBehaviour {
 						this.MedicAgents.Add(entry.Key, model);
 					}
 					break;
-				case(GameData.FIELDOPS_TYPE):
-					if (entry.Value.Team == GameData.ALLIED_TEAM) {
+				case(Agent.FIELDOPS):
+					if (entry.Value.Team == Agent.ALLIED) {
 						model = (GameObject) Instantiate(this.fieldOpsModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.FieldOpsAgents.Add(entry.Key, model);
 					} else {
@@ -693,8 +702,8 @@ public class ClientRender: MonoBehaviour {
 						this.FieldOpsAgents.Add(entry.Key, model);
 					}
 					break;
-				case(GameData.SOLDIER_TYPE):
-					if (entry.Value.Team == GameData.ALLIED_TEAM) {
+				case(Agent.SOLDIER):
+					if (entry.Value.Team == Agent.ALLIED) {
 						model = (GameObject) Instantiate(this.soldierModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.SoldierAgents.Add(entry.Key, model);
 					} else {
@@ -730,7 +739,7 @@ public class ClientRender: MonoBehaviour {
 		}
 		Destroy(model, 1.1F);
 
-		if (team == GameData.AXIS_TEAM) {
+		if (team == Agent.AXIS) {
 			Instantiate(this.graveAxisModel, new Vector3(agentPos.x-0.6F, this.graveAxisModel.transform.position.y, 31-agentPos.z+0.4F), this.graveAxisModel.transform.rotation);
 		} else {
 			Instantiate(this.graveAlliedModel, new Vector3(agentPos.x-0.6F, this.graveAlliedModel.transform.position.y, 31-agentPos.z+0.4F), this.graveAxisModel.transform.rotation);
@@ -795,13 +804,14 @@ public class ClientRender: MonoBehaviour {
 		}
 
 		// Sound is chosen from the ammo change: a drop plays the shot sound and a rise plays the
-		// reload sound. AmmoPrev is not updated in this method.
+		// reload sound. AmmoPrev then takes Ammo, so each change sounds once.
 		if (soundEffects && agent.Ammo < agent.AmmoPrev && activeCamera) {
 			activeCamera.GetComponent<AudioSource>().PlayOneShot(shootingSound);
 		}
 		if (soundEffects && agent.Ammo > agent.AmmoPrev && activeCamera) {
 			activeCamera.GetComponent<AudioSource>().PlayOneShot(reloadSound);
 		}
+		agent.AmmoPrev = agent.Ammo;
 	}
 
 

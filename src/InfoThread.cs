@@ -21,8 +21,8 @@ public class InfoThread
 		convert.AppendFormat("{0}",Encoding.ASCII.GetString(bytes,0,aux));
 
 		string[] fields = convert.ToString().Split(' ');
-		// A FINISH message takes the winner from field 7 when present, closes the connection, and
-		// is still passed to updateInfo.
+		// A FINISH message takes the winner from field 7 when present and closes the connection; it
+		// carries no agent data, so it is not passed to updateInfo.
 		if (fields.Length > 1 && fields[1]=="FINISH") {
 			if (fields.Length > 7) {
 				tWinner = fields [7];
@@ -30,6 +30,7 @@ public class InfoThread
 			Debug.Log("FROM THREAD: going to close de connection.");
 			clientRender.TeamWinner = tWinner;
 			clientRender.closeConnection();
+			return;
 		}
 
 		// Parentheses and commas are separators too, so vectors like "(x, y, z)" split into three
