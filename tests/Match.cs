@@ -30,7 +30,7 @@ public sealed class Match : IDisposable
 		TextWriter log = serverLog;
 		new Thread(() => MatchServer.Serve(match, 150, log)) { IsBackground = true }.Start();
 		new Thread(() => Acc.Serve(log)) { IsBackground = true }.Start();
-		while (!Server.Contains("ACC on") || !Server.Contains("game server on")) {
+		for (int i = 0; i < 1000 && (!Server.Contains("ACC on") || !Server.Contains("game server on")); i++) {
 			Thread.Sleep(10);
 		}
 	}
