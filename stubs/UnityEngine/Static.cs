@@ -8,7 +8,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None,
 		Alpha1,
 		B, C, E, F, G, H, I, J, K, L, M, N, O, P, T, V, X, Z,
 		Escape
