@@ -226,7 +226,7 @@ MIMEMessage=MIMEMessage + "<params index=\"1\">";
 
         MIMEMessage=MIMEMessage + "<acl-representation>fipa.acl.rep.string.std</acl-representation>";
 
-        MIMEMessage=MIMEMessage + "<date>" + date_now + "</date>+";
+        MIMEMessage=MIMEMessage + "<date>" + date_now + "</date>";
 
         MIMEMessage=MIMEMessage + "<intended-receiver>";
 
@@ -256,7 +256,7 @@ MIMEMessage=MIMEMessage + "<params index=\"1\">";
 
 /// <summary>
 /// Every order is an INFORM whose content is wrapped as order(...). content is placed inside a
-/// quoted string without escaping.
+/// quoted string, with its double quotes escaped.
 /// </summary>
 private string Generate_ACL(string jgomasIP,string agent_name, string content){
 // Always is a inform when unity agent sends something to java agent
@@ -265,7 +265,7 @@ private string Generate_ACL(string jgomasIP,string agent_name, string content){
 "(INFORM\r\n" + 
 " :sender ( agent-identifier :name \"Unity@"+ jgomasIP + ":1099/JADE\" :addresses (sequence http://"+jgomasIP+":7778/acc ))\r\n" +
 " :receiver (set ( agent-identifier :name \"" + agent_name + "@"+ jgomasIP+":1099/JADE\" :addresses (sequence http://"+jgomasIP+":7778/acc )) )\r\n"+ 
-" :content \"order(" + content + ")\"\r\n"+
+" :content \"order(" + content.Replace("\"", "\\\"") + ")\"\r\n"+
 
          " :language AgentSpeak\r\n" +  
          " :conversation-id ORDER\r\n)";
@@ -277,8 +277,8 @@ private string Generate_ACL(string jgomasIP,string agent_name, string content){
 
     /// <summary>
     /// IPAddress.Parse sits outside the try, so a malformed address throws out of this method. A
-    /// failed Connect is only logged and connection_state stays 0, so Update tries again on the
-    /// next frame.
+    /// failed Connect is logged, its socket closed, and connection_state stays 0, so Update tries
+    /// again on the next frame.
     /// </summary>
     private void connectToJGOMAS_ACC()
     {
@@ -301,6 +301,7 @@ private string Generate_ACL(string jgomasIP,string agent_name, string content){
         catch (Exception e)
         {
             Debug.Log("(connectToJGomas_ACC: " + e);
+            clientSocket.Close();
         }
     }
 

@@ -196,22 +196,27 @@ public class ClientRender: MonoBehaviour {
 	}
 
 	// Establece la conexión con el servidor
-	private void connectToJGOMAS() {
-		JGOMASip = IPAddress.Parse(jgomasIP);
+	private bool connectToJGOMAS() {
+		if (!IPAddress.TryParse(jgomasIP, out JGOMASip)) {
+			UnityEngine.Debug.Log ("(connectToJGomas: not an IP address: " + jgomasIP);
+			return false;
+		}
 		ipEndPoint = new IPEndPoint(JGOMASip, port);
 
 		// Fetches the socket policy Unity needs on sandboxed platforms before a socket may
 		// connect.
 		Security.PrefetchSocketPolicy(jgomasIP, port);
 		clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-		// A failed Connect is only logged; the welcome read that follows then runs on the
-		// unconnected socket and throws.
+		// A failed Connect is logged, its socket closed, and the connect screen stays.
 		try {
 			clientSocket.Connect(ipEndPoint);
 		} catch (Exception e) {
 			UnityEngine.Debug.Log ("(connectToJGomas: " + e);
+			clientSocket.Close();
+			return false;
 		}
 		receiveWelcomeMessage();
+		return true;
 	}
 	
 	//Envia un mensaje
@@ -320,7 +325,9 @@ public class ClientRender: MonoBehaviour {
 		
 		// Order matters: connect and handshake, then the reply that gives the map name, then the
 		// agent info, then the reader thread; drawing needs MapName set.
-		connectToJGOMAS();
+		if (!connectToJGOMAS()) {
+			return;
+		}
 		connection_state = 1;
 		// Reads the server's reply to READY, which is assumed to be the MAP message that fills
 		// MapName.
@@ -742,7 +749,7 @@ public class ClientRender: MonoBehaviour {
 		if (team == Agent.AXIS) {
 			Instantiate(this.graveAxisModel, new Vector3(agentPos.x-0.6F, this.graveAxisModel.transform.position.y, 31-agentPos.z+0.4F), this.graveAxisModel.transform.rotation);
 		} else {
-			Instantiate(this.graveAlliedModel, new Vector3(agentPos.x-0.6F, this.graveAlliedModel.transform.position.y, 31-agentPos.z+0.4F), this.graveAxisModel.transform.rotation);
+			Instantiate(this.graveAlliedModel, new Vector3(agentPos.x-0.6F, this.graveAlliedModel.transform.position.y, 31-agentPos.z+0.4F), this.graveAlliedModel.transform.rotation);
 		}
 	}
 

@@ -446,9 +446,10 @@ public class GameData
 	/// \brief Detiene el modelo.
 	/// \details Pone la velocidad de los modelos a 0.
 	public void stop() {
-		// Runs without the lock, unlike the other accessors.
-		foreach (KeyValuePair<string, Agent> entry in this.Agents) {
-			entry.Value.Velocity = Vector3.zero;
+		lock (this) {
+			foreach (KeyValuePair<string, Agent> entry in this.Agents) {
+				entry.Value.Velocity = Vector3.zero;
+			}
 		}
 	}
 }

@@ -18,6 +18,11 @@ public class InfoThread
 		int aux = 0;
 		
 		aux = clientRender.ClientSocket.Receive(bytes);
+		// Zero bytes: the server has closed the connection, so the thread stops.
+		if (aux == 0) {
+			RequestStop();
+			return;
+		}
 		convert.AppendFormat("{0}",Encoding.ASCII.GetString(bytes,0,aux));
 
 		string[] fields = convert.ToString().Split(' ');

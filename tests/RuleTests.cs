@@ -1,6 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -104,6 +109,31 @@ public class RuleTests
 		m.Run("press Connect");
 		Assert.Contains("IP Remote: ", m.Run("wait 0"));
 		Assert.Contains("(connectToJGomas: ", m.Logged);
+	}
+
+	[Fact]
+	public void TheReaderThreadEndsWhenTheServerClosesTheConnection()
+	{
+		using var m = new Match();
+		var listener = new TcpListener(IPAddress.Parse("127.0.0.2"), MatchServer.Port);
+		listener.Start();
+		var server = new Thread(() => {
+			Socket s = listener.AcceptSocket();
+			s.Send(Encoding.ASCII.GetBytes("JGOMAS"));
+			s.Receive(new byte[16]);
+			foreach (string line in File.ReadLines("match.txt").Take(3)) {
+				Thread.Sleep(150);
+				s.Send(Encoding.ASCII.GetBytes(line));
+			}
+			Thread.Sleep(150);
+			s.Shutdown(SocketShutdown.Send);
+		});
+		server.Start();
+		m.Run("type IP 127.0.0.2");
+		m.Run("press Connect");
+		server.Join();
+		listener.Stop();
+		m.Until(_ => m.Logged.Contains("Fin Hilo"));
 	}
 
 	[Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the agent platform's ACC: not the real platform. On 127.0.0.1:7778 it reads each
 // HTTP request (the headers, then a body of the Content-Length they declare) and prints the ACL
-// message's receiver and :content.
+// message's receiver and :content, read as an ACL string.
 using System;
 using System.IO;
 using System.Net;
@@ -52,8 +52,8 @@ public static class Acc
 					}
 					string text = Encoding.ASCII.GetString(body);
 					Match receiver = Regex.Match(text, ":receiver \\(set \\( agent-identifier :name \"([^\"]*)\"");
-					Match content = Regex.Match(text, ":content \"(.*)\"\r\n");
-					log.WriteLine("ACC: receiver " + receiver.Groups[1].Value + " content " + content.Groups[1].Value);
+					Match content = Regex.Match(text, ":content \"((?:[^\"\\\\]|\\\\.)*)\"");
+					log.WriteLine("ACC: receiver " + receiver.Groups[1].Value + " content " + content.Groups[1].Value.Replace("\\\"", "\""));
 				}
 			}
 		} catch (IOException) {
