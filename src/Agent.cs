@@ -10,10 +10,10 @@ public class Agent
     // Class maintaing the existance of each agent in the game, as well as
     // its health and ammo status.
 
-    public const int MEDIC = 2;
     /// <summary>
     /// Type codes for the agent's role, compared against Type.
     /// </summary>
+    public const int MEDIC = 2;
     public const int SOLDIER = 1;
     public const int FIELDOPS = 4;
 

@@ -824,13 +824,13 @@ public class ClientRender: MonoBehaviour {
 
 	// Creamos los objetos en su posición correspondiente
 	public void createObjectInstance(int id, int type, Vector3 position) {
-		// Type 1002 is an ammo pack and 1001 a medic pack; other types get no model but are still
-		// marked as rendered. A repeated id throws in Add.
+		// Types other than the two packs get no model but are still marked as rendered. A
+		// repeated id throws in Add.
 		switch (type) {
-			case 1002:
+			case DynObject.AMMO_PACK:
 				this.packModels.Add(id, ((GameObject) Instantiate(this.ammoPackModel, new Vector3(position.x-0.6F, this.ammoPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.ammoPackModel.transform.rotation)));
 				break;
-			case 1001:
+			case DynObject.MEDIC_PACK:
 				this.packModels.Add(id, ((GameObject) Instantiate(this.medicPackModel, new Vector3(position.x-0.6F, this.medicPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.medicPackModel.transform.rotation)));
 				break;
 		}

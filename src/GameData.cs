@@ -216,11 +216,11 @@ public class GameData
 				string name = kvp.Value.Name;
 				int type = kvp.Value.Type;
 
-				// Type 1 is a soldier, 2 a medic and 4 a field ops, matching the dictionary
-				// indexed in each case; the name must already exist there or the indexer throws.
+				// Each type indexes its own dictionary; the name must already exist there or the
+				// indexer throws.
 				switch (type)
 				{
-				case 1:
+				case Agent.SOLDIER:
 					if (kvp.Value.isDead ()) {
 						// hasStone makes the burial happen once per agent instead of every frame
 						// while it stays dead.
@@ -232,7 +232,7 @@ public class GameData
 						clientRender.updateModel (kvp.Value, clientRender.SoldierAgents [name]);
 					}
 					break;
-				case 4:
+				case Agent.FIELDOPS:
 					if (kvp.Value.isDead ()) {
 						if (!kvp.Value.hasStone) {
 							clientRender.enterrar (kvp.Value.Name, kvp.Value.Position, initialFlagPosition, kvp.Value.IsObjectiveCarried, clientRender.FieldOpsAgents [name], kvp.Value.Team, kvp.Value.Heading);
@@ -242,7 +242,7 @@ public class GameData
 						clientRender.updateModel (kvp.Value, clientRender.FieldOpsAgents [name]);
 					}
 					break;
-				case 2:
+				case Agent.MEDIC:
 					if (kvp.Value.isDead ()) {
 						if (!kvp.Value.hasStone) {
 							clientRender.enterrar (kvp.Value.Name, kvp.Value.Position, initialFlagPosition, kvp.Value.IsObjectiveCarried, clientRender.MedicAgents [name], kvp.Value.Team, kvp.Value.Heading);
