@@ -633,13 +633,13 @@ public class ClientRender: MonoBehaviour {
 		// The bounds are inclusive.
 		for (int j= (int)_9_1.x; j<= (int)_9_2.x; j++) {
 			for (int i= (int)_9_1.z; i<= (int)_9_2.z; i++) {
-				GameObject terr2 = (GameObject) Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
+				GameObject terr2 = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
                 terr2.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
             }
         }
 		for (int j= (int)_9_3.x; j<= (int)_9_4.x; j++) {
 			for (int i= (int)_9_3.z; i<= (int)_9_4.z; i++) {
-				GameObject terr2 = (GameObject) Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
+				GameObject terr2 = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
                 terr2.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
             }
         }
@@ -685,7 +685,7 @@ public class ClientRender: MonoBehaviour {
 		// The flag is always read from dynamic object key 1. Its initial position is kept both in
 		// scene space and in server space, and updateModel compares against both.
 		Vector3 flagPosition = gameData.DynObjects[1].Position;
-        this.flagInstance = (GameObject) Instantiate(this.flagModel, new Vector3(flagPosition.x-0.6F, flagPosition.y , 31-flagPosition.z+0.4F), transform.rotation);
+        this.flagInstance = Instantiate(this.flagModel, new Vector3(flagPosition.x-0.6F, flagPosition.y , 31-flagPosition.z+0.4F), transform.rotation);
 		gameData.initialFlagPosition = this.flagInstance.transform.position;
 		gameData.initialFlagPositionJGOMAS = flagPosition;
 
@@ -693,28 +693,28 @@ public class ClientRender: MonoBehaviour {
 			switch(entry.Value.Type) {		
 				case(Agent.MEDIC):
 					if (entry.Value.Team == Agent.ALLIED) {
-						model = (GameObject) Instantiate(this.medicModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.medicModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.MedicAgents.Add(entry.Key, model);
 					} else {
-						model = (GameObject) Instantiate(this.medicModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.medicModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.MedicAgents.Add(entry.Key, model);
 					}
 					break;
 				case(Agent.FIELDOPS):
 					if (entry.Value.Team == Agent.ALLIED) {
-						model = (GameObject) Instantiate(this.fieldOpsModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.fieldOpsModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.FieldOpsAgents.Add(entry.Key, model);
 					} else {
-						model = (GameObject) Instantiate(this.fieldOpsModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.fieldOpsModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.FieldOpsAgents.Add(entry.Key, model);
 					}
 					break;
 				case(Agent.SOLDIER):
 					if (entry.Value.Team == Agent.ALLIED) {
-						model = (GameObject) Instantiate(this.soldierModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.soldierModelAllied, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.SoldierAgents.Add(entry.Key, model);
 					} else {
-						model = (GameObject) Instantiate(this.soldierModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
+						model = Instantiate(this.soldierModelAxis, new Vector3(entry.Value.Position.x, 0, entry.Value.Position.z), transform.rotation);
 						this.SoldierAgents.Add(entry.Key, model);
 					}
 					break;
@@ -828,10 +828,10 @@ public class ClientRender: MonoBehaviour {
 		// repeated id throws in Add.
 		switch (type) {
 			case DynObject.AMMO_PACK:
-				this.packModels.Add(id, ((GameObject) Instantiate(this.ammoPackModel, new Vector3(position.x-0.6F, this.ammoPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.ammoPackModel.transform.rotation)));
+				this.packModels.Add(id, Instantiate(this.ammoPackModel, new Vector3(position.x-0.6F, this.ammoPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.ammoPackModel.transform.rotation));
 				break;
 			case DynObject.MEDIC_PACK:
-				this.packModels.Add(id, ((GameObject) Instantiate(this.medicPackModel, new Vector3(position.x-0.6F, this.medicPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.medicPackModel.transform.rotation)));
+				this.packModels.Add(id, Instantiate(this.medicPackModel, new Vector3(position.x-0.6F, this.medicPackModel.transform.localScale.y/2, 31-position.z+0.4F), this.medicPackModel.transform.rotation));
 				break;
 		}
 		gameData.PendingToRender[id] = false;

@@ -328,7 +328,7 @@ public class GameData
 					newAgent.Team = Convert.ToInt32 (message [i + 2]);
 					newAgent.Health = Convert.ToInt32 (message [i + 3]);
 					newAgent.Ammo = Convert.ToInt32 (message [i + 4]);
-					newAgent.IsObjectiveCarried = (message [i + 5] == "1" ? true : false);
+					newAgent.IsObjectiveCarried = message [i + 5] == "1";
 					// Server coordinates are divided by 8 to get scene units, so 80 becomes 10.
 					newAgent.Position.x = float.Parse (message [i + 6], CultureInfo.InvariantCulture)/8f;
 					newAgent.Position.y = float.Parse (message [i + 7], CultureInfo.InvariantCulture)/8f;
@@ -365,7 +365,7 @@ public class GameData
 					Agents [agentKey].Team = Convert.ToInt32 (message [i + 2]);
 					Agents [agentKey].Health = Convert.ToInt32 (message [i + 3]);
 					Agents [agentKey].Ammo = Convert.ToInt32 (message [i + 4]);
-					Agents [agentKey].IsObjectiveCarried = (message [i + 5] == "1" ? true : false);
+					Agents [agentKey].IsObjectiveCarried = message [i + 5] == "1";
 					Agents [agentKey].Position.x = float.Parse (message [i + 6], CultureInfo.InvariantCulture)/8f;
 					Agents [agentKey].Position.y = float.Parse (message [i + 7], CultureInfo.InvariantCulture)/8f;
 					Agents [agentKey].Position.z = float.Parse (message [i + 8], CultureInfo.InvariantCulture)/8f;
