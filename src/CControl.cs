@@ -484,8 +484,7 @@ Pz += Mathf.Cos(angle) * 4f;
             mil = now.Millisecond.ToString("000");
 
             // The timestamp has the shape yyyyMMddZHHmmssfff and goes into the envelope's date.
-            date_now = year + string.Empty + month + string.Empty + day + "Z" + hour
-                + string.Empty + minute + string.Empty + second + mil;
+            date_now = year + month + day + "Z" + hour + minute + second + mil;
 
 
             // Data sended to the Game
@@ -735,8 +734,7 @@ void OnGUI(){
                     second = now.Second.ToString("00");
                     mil = now.Millisecond.ToString("000");
 
-                    date_now = year + string.Empty + month + string.Empty + day + "Z" + hour
-                        + string.Empty + minute + string.Empty + second + mil;
+                    date_now = year + month + day + "Z" + hour + minute + second + mil;
 
                     // Free text goes out as "inform,text,name,x,z" and is addressed to whatever
                     // name was typed, not the controlled agent.

@@ -608,13 +608,9 @@ public class ClientRender: MonoBehaviour {
 		Vector3 _9_3 = new Vector3();
 		Vector3 _9_4 = new Vector3();
 		
-		string value;
-		
-		value = sMap[2];
-		String[] transes1 = value.Split(' ');
+		String[] transes1 = sMap[2].Split(' ');
 
-		value = sMap[3];
-		String[] transes2 = value.Split(' ');
+		String[] transes2 = sMap[3].Split(' ');
 
 		_9_1.x = Convert.ToSingle(transes2[1]);
 		_9_1.z = Convert.ToSingle(transes2[2]);

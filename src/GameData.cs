@@ -276,17 +276,13 @@ public class GameData
 				// Id 1 is excluded from both spawning and removal. PendingToRender is never reset
 				// here, so it stays true once set.
 				if (PendingToRender [kvp.Key] && kvp.Key != 1) {
-					int type = kvp.Value.Type;
-					int id = kvp.Value.Id;
-					Vector3 pos = kvp.Value.Position;
-					clientRender.createObjectInstance (id, type, pos);
+					clientRender.createObjectInstance (kvp.Value.Id, kvp.Value.Type, kvp.Value.Position);
 				}
 
 				// Removals are collected first because destroying while iterating DynObjects could
 				// change the collection being enumerated.
 				if (!StillInGame [kvp.Key] && kvp.Key != 1) {
-					int auxKey = kvp.Key;
-					listaAuxiliar.Add (auxKey);
+					listaAuxiliar.Add (kvp.Key);
 				}
 			}
 			for (int i = 0; i < listaAuxiliar.Count; i++) {
