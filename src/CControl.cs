@@ -372,7 +372,7 @@ void Reconnect()
     /// direction's offset. Each coordinate is truncated to an integer and then scaled by 8.
     /// Example: position (10.7, 5.2) heading +z with "up" gives Pz 9.2 and the result "move,80,72".
     /// </summary>
-    private string calculate_new_position(ClientRender agent_now, string direction)
+    private string calculate_new_position(ClientRender clientRender, string direction)
     {
         float angle;
         float Px, Pz;
@@ -382,14 +382,14 @@ void Reconnect()
 
         info = "move,";
 
-        agent_name = agent_now.NameControlled;
-        Agent new_agent =  agent_now.GameInfo.Agents[agent_name];
+        agent_name = clientRender.NameControlled;
+        Agent controlled_agent =  clientRender.GameInfo.Agents[agent_name];
 
         // Atan2(x, z) measures the angle from +z toward +x, which is why Sin gives the x step and
         // Cos gives the z step.
-        angle = Mathf.Atan2(new_agent.Heading.x,new_agent.Heading.z);
-        Px = new_agent.Position.x;
-        Pz = new_agent.Position.z;
+        angle = Mathf.Atan2(controlled_agent.Heading.x,controlled_agent.Heading.z);
+        Px = controlled_agent.Position.x;
+        Pz = controlled_agent.Position.z;
 
         switch (direction)
         {
@@ -681,10 +681,10 @@ Pz += Mathf.Cos(angle) * 4f;
                 // like the move orders.
                 if (Input.GetKeyDown(KeyCode.P))
                 {
-                    Agent aux = scriptCR.GameInfo.Agents[agent_name];
+                    Agent controlled_agent = scriptCR.GameInfo.Agents[agent_name];
 
-                    int pos_x = (int)aux.Position.x * 8;
-                    int pos_z = (int)aux.Position.z * 8;
+                    int pos_x = (int)controlled_agent.Position.x * 8;
+                    int pos_z = (int)controlled_agent.Position.z * 8;
 
                     
 

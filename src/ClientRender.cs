@@ -603,40 +603,40 @@ public class ClientRender: MonoBehaviour {
         string nomMapa=  gameData.MapName;
         string[] sMap = File.ReadAllLines(Application.dataPath + "/maps/" + nomMapa + ".txt");
 		
-		Vector3 _9_1 = new Vector3();
-    	Vector3 _9_2 = new Vector3();
-		Vector3 _9_3 = new Vector3();
-		Vector3 _9_4 = new Vector3();
+		Vector3 secondBaseFrom = new Vector3();
+    	Vector3 secondBaseTo = new Vector3();
+		Vector3 firstBaseFrom = new Vector3();
+		Vector3 firstBaseTo = new Vector3();
 		
-		String[] transes1 = sMap[2].Split(' ');
+		String[] firstBase = sMap[2].Split(' ');
 
-		String[] transes2 = sMap[3].Split(' ');
+		String[] secondBase = sMap[3].Split(' ');
 
-		_9_1.x = Convert.ToSingle(transes2[1]);
-		_9_1.z = Convert.ToSingle(transes2[2]);
-		_9_2.x = Convert.ToSingle(transes2[3]);
-		_9_2.z = Convert.ToSingle(transes2[4]);
+		secondBaseFrom.x = Convert.ToSingle(secondBase[1]);
+		secondBaseFrom.z = Convert.ToSingle(secondBase[2]);
+		secondBaseTo.x = Convert.ToSingle(secondBase[3]);
+		secondBaseTo.z = Convert.ToSingle(secondBase[4]);
 
-		_9_3.x = Convert.ToSingle(transes1[1]);
-		_9_3.z = Convert.ToSingle(transes1[2]);
-		_9_4.x = Convert.ToSingle(transes1[3]);
-		_9_4.z = Convert.ToSingle(transes1[4]);
+		firstBaseFrom.x = Convert.ToSingle(firstBase[1]);
+		firstBaseFrom.z = Convert.ToSingle(firstBase[2]);
+		firstBaseTo.x = Convert.ToSingle(firstBase[3]);
+		firstBaseTo.z = Convert.ToSingle(firstBase[4]);
 		
-		UnityEngine.Debug.Log("Bases " + _9_1.x  + " " + _9_1.z + " " + _9_2.x + " " + _9_2.z);
+		UnityEngine.Debug.Log("Bases " + secondBaseFrom.x  + " " + secondBaseFrom.z + " " + secondBaseTo.x + " " + secondBaseTo.z);
 		
-		// Each base is a rectangle of map cells filled with flattened tree tiles. Row 3 of the map
-		// file gives the first base and row 2 the second, as x1 z1 x2 z2 after a leading token.
-		// The bounds are inclusive.
-		for (int j= (int)_9_1.x; j<= (int)_9_2.x; j++) {
-			for (int i= (int)_9_1.z; i<= (int)_9_2.z; i++) {
-				GameObject terr2 = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
-                terr2.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
+		// Each base is a rectangle of map cells filled with flattened tree tiles. Row 2 of the map
+		// file gives the first base and row 3 the second, as x1 z1 x2 z2 after a leading token;
+		// the second is drawn first. The bounds are inclusive.
+		for (int j= (int)secondBaseFrom.x; j<= (int)secondBaseTo.x; j++) {
+			for (int i= (int)secondBaseFrom.z; i<= (int)secondBaseTo.z; i++) {
+				GameObject tile = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
+                tile.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
             }
         }
-		for (int j= (int)_9_3.x; j<= (int)_9_4.x; j++) {
-			for (int i= (int)_9_3.z; i<= (int)_9_4.z; i++) {
-				GameObject terr2 = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
-                terr2.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
+		for (int j= (int)firstBaseFrom.x; j<= (int)firstBaseTo.x; j++) {
+			for (int i= (int)firstBaseFrom.z; i<= (int)firstBaseTo.z; i++) {
+				GameObject tile = Instantiate(tree, new Vector3 (j*1.0f, 0, -i*1.0f+31), Quaternion.identity);
+                tile.transform.localScale = new Vector3(1.0f, 0.05f, 1.0f);
             }
         }
     }

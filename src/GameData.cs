@@ -269,7 +269,7 @@ public class GameData
 	{
 		lock (this) {
 
-			List<int> listaAuxiliar = new List<int>();			
+			List<int> keysToDestroy = new List<int>();			
 
 			foreach (KeyValuePair<int, DynObject> kvp in this.DynObjects) {
 			
@@ -282,11 +282,11 @@ public class GameData
 				// Removals are collected first because destroying while iterating DynObjects could
 				// change the collection being enumerated.
 				if (!StillInGame [kvp.Key] && kvp.Key != 1) {
-					listaAuxiliar.Add (kvp.Key);
+					keysToDestroy.Add (kvp.Key);
 				}
 			}
-			for (int i = 0; i < listaAuxiliar.Count; i++) {
-				clientRender.destroyPackModel (listaAuxiliar[i]);
+			for (int i = 0; i < keysToDestroy.Count; i++) {
+				clientRender.destroyPackModel (keysToDestroy[i]);
 			}
 		}
 	}

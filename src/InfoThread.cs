@@ -14,18 +14,18 @@ public class InfoThread
 	{
 		// A single Receive of up to 10025 bytes is treated as one whole message.
 		Byte[] bytes = new Byte[10025];
-		StringBuilder convert = new StringBuilder();
-		int aux = 0;
+		StringBuilder received = new StringBuilder();
+		int bytesRead = 0;
 		
-		aux = clientRender.ClientSocket.Receive(bytes);
+		bytesRead = clientRender.ClientSocket.Receive(bytes);
 		// Zero bytes: the server has closed the connection, so the thread stops.
-		if (aux == 0) {
+		if (bytesRead == 0) {
 			RequestStop();
 			return;
 		}
-		convert.AppendFormat("{0}",Encoding.ASCII.GetString(bytes,0,aux));
+		received.AppendFormat("{0}",Encoding.ASCII.GetString(bytes,0,bytesRead));
 
-		string[] fields = convert.ToString().Split(' ');
+		string[] fields = received.ToString().Split(' ');
 		// A FINISH message takes the winner from field 7 when present and closes the connection; it
 		// carries no agent data, so it is not passed to updateInfo.
 		if (fields.Length > 1 && fields[1]=="FINISH") {
@@ -40,7 +40,7 @@ public class InfoThread
 
 		// Parentheses and commas are separators too, so vectors like "(x, y, z)" split into three
 		// separate numbers.
-		gameData.updateInfo (convert.ToString ().Split (new char[]{ ' ', '(', ')', ',' }, StringSplitOptions.RemoveEmptyEntries));
+		gameData.updateInfo (received.ToString ().Split (new char[]{ ' ', '(', ')', ',' }, StringSplitOptions.RemoveEmptyEntries));
 	}
 	
 	public void run()
