@@ -9,7 +9,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths that the client's features rest on.</summary>
 public class RuleTests
 {
 	const string A1 = "A1 1 100 90 40 0 (80, 0, 40) (NaN, 8, NaN) (0, 0, 8)";

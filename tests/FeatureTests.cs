@@ -4,8 +4,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of ../shared/jobs.md, run as the example runs it against the stand-in servers.</summary>
-public class JobTests
+/// <summary>One test for each thing the client offers, run as the example runs it against the stand-in servers.</summary>
+public class FeatureTests
 {
 	static bool Near(Vector3 a, Vector3 b)
 	{
